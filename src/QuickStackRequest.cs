@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace QuickStack {
+    class QuickStackRequest {
+        public int requestsToComplete;
+        public int inaccessibleCount;
+        public int movedCount;
+    }
+}
