@@ -8,8 +8,14 @@ namespace QuickStack {
             if (Player.m_localPlayer != __instance) return;
             if (Chat.instance.IsChatDialogWindowVisible()) return;
 
-            if (UnityEngine.Input.GetKeyDown(QuickStackPlugin.QuickStackKey)) {
+            if (QuickStackPlugin.QuickStackKey.Value.IsDown()) {
                 QuickStackPlugin.DoQuickStack(__instance);
+            }
+            if (QuickStackPlugin.SortKey.Value.IsDown()) {
+                QuickStackPlugin.DoSort(__instance);
+            }
+            if (QuickStackPlugin.AutoFuelKey.Value.IsDown()) {
+                BaseAutoFuel.RefuelAll(__instance, false);
             }
         }
     }

@@ -6,7 +6,7 @@ namespace QuickStack {
     static class PatchInventoryGrid {
         [HarmonyPatch(nameof(InventoryGrid.UpdateGui))]
         [HarmonyPostfix]
-        internal static void UpdateGui(InventoryGrid __instance, Player player, ItemDrop.ItemData dragItem, Inventory ___m_inventory, List<Element> ___m_elements) {
+        internal static void UpdateGui(InventoryGrid __instance, Player player, ItemDrop.ItemData dragItem, Inventory ___m_inventory, List<InventoryGrid.Element> ___m_elements) {
             if (player == null || player.GetInventory() != ___m_inventory) {
                 return;
             }

@@ -2,6 +2,7 @@ using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
 using ServerSync;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace QuickStack
@@ -54,6 +55,38 @@ namespace QuickStack
 
         public static ConfigEntry<float> ButtonPosX = null!;
         public static ConfigEntry<float> ButtonPosY = null!;
+
+        /// <summary>
+        /// Bag items marked with Alt + click; the bag grid shows their queued icon.
+        /// </summary>
+        public static List<ItemDrop.ItemData> MarkedItems = new List<ItemDrop.ItemData>();
+
+        /// <summary>
+        /// The "Guardar Tudo" button and QuickStackKey: stacks the bag into nearby chests, then
+        /// refuels the base when RefuelOnQuickStack is on.
+        /// </summary>
+        public static void DoQuickStack(Player player)
+        {
+            ContainerDeposit.QuickStackToNearbyContainers();
+            if (RefuelOnQuickStack.Value == Toggle.On)
+            {
+                BaseAutoFuel.RefuelAll(player, true);
+            }
+        }
+
+        /// <summary>
+        /// The "Organizar" button and SortKey: sorts the bag, keeping the hotbar row when
+        /// ProtectHotbar is on, and the open chest with no row kept.
+        /// </summary>
+        public static void DoSort(Player player)
+        {
+            InventorySort.Sort(player.GetInventory(), ProtectHotbar.Value == Toggle.On);
+            Container? container = InventoryGui.instance?.m_currentContainer;
+            if (container != null)
+            {
+                InventorySort.Sort(container.GetInventory(), false);
+            }
+        }
 
         /// <summary>
         /// Binds the entry locally and registers it for sync; synchronizedSetting false keeps the

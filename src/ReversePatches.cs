@@ -18,7 +18,7 @@ namespace QuickStack {
 
         [HarmonyReversePatch(HarmonyReversePatchType.Original)]
         [HarmonyPatch(typeof(Inventory), "Changed")]
-        public static void Changed(this Inventory instance) { }
+        public static void Changed(this Inventory instance, bool updateWeight, bool save) { }
 
         [HarmonyReversePatch(HarmonyReversePatchType.Original)]
         [HarmonyPatch(typeof(Container), "Save")]

@@ -23,7 +23,7 @@ namespace QuickStack
             // The checks run in a fixed order and the first match wins, so an item matching
             // several lists gets the earliest category. A name holding "mead" is filed as a potion
             // even when it also holds "honey" or "berry", because the food test comes later.
-            if (t == ItemDrop.ItemData.ItemType.Trophie ||
+            if (t == ItemDrop.ItemData.ItemType.Trophy ||
                 name.Contains("trophy") ||
                 prefabName.Contains("trophy") ||
                 localized.Contains("troféu") ||
@@ -170,7 +170,7 @@ namespace QuickStack
             if (QuickStackPlugin.ProtectHotbar.Value == QuickStackPlugin.Toggle.On && item.m_gridPos.y == 0) return true;
             // Trophies are kept routable when non-stackable items are skipped, so they can still
             // reach a trophy chest.
-            if (QuickStackPlugin.IgnoreNonStackable.Value == QuickStackPlugin.Toggle.On && item.m_shared.m_maxStackSize <= 1 && item.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Trophie)
+            if (QuickStackPlugin.IgnoreNonStackable.Value == QuickStackPlugin.Toggle.On && item.m_shared.m_maxStackSize <= 1 && item.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Trophy)
                 return true;
             return false;
         }
@@ -444,10 +444,11 @@ namespace QuickStack
         }
 
         [HarmonyLib.HarmonyPatch(typeof(InventoryGui), "CloseContainer")]
-        [HarmonyLib.HarmonyPostfix]
-        public static void InventoryGui_CloseContainer_Postfix(InventoryGui __instance)
+        [HarmonyLib.HarmonyPrefix]
+        public static void InventoryGui_CloseContainer_Prefix(InventoryGui __instance)
         {
-            // A chest left empty is saved with ownership claimed, so its emptied state is kept.
+            // A chest left empty is saved with ownership claimed, so its emptied state is kept; this
+            // runs before the close, while the chest is still the current one.
             Container c = __instance.m_currentContainer;
             if (c != null && c.GetInventory() != null && c.GetInventory().GetAllItems().Count == 0)
             {
