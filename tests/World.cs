@@ -44,6 +44,7 @@ namespace QuickStack.Tests
             player.m_playerID = 1;
             Player.m_localPlayer = player;
             new GameObject("InventoryGui").AddComponent<InventoryGui>().Show(null);
+            EngineLoop.Step();
             return player;
         }
 
