@@ -60,6 +60,7 @@ public class InventoryGui : MonoBehaviour
     public InventoryGrid m_playerGrid;
     public InventoryGrid m_containerGrid;
     public GameObject[] m_recipeRequirementList;
+    public Button m_stackAllButton;
     public EffectList m_moveItemEffects = new EffectList();
 
     public Container m_currentContainer;
@@ -88,6 +89,8 @@ public class InventoryGui : MonoBehaviour
         m_playerGrid = Child("PlayerGrid").AddComponent<InventoryGrid>();
         m_containerGrid = Child("Container").AddComponent<InventoryGrid>();
         m_playerGrid.m_onSelected = m_containerGrid.m_onSelected = OnSelectedItem;
+        m_stackAllButton = Child("StackAll", typeof(Button)).GetComponent<Button>();
+        m_stackAllButton.onClick.AddListener(OnStackAll);
         m_recipeRequirementList = Enumerable.Range(0, 4).Select(i =>
         {
             GameObject element = Child("req" + i);
