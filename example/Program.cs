@@ -109,6 +109,14 @@ static class Program
         EngineLoop.Step();
         Console.WriteLine("Botões: " + string.Join(", ", Enumerable.Range(0, gui.m_player.childCount).Select(i => gui.m_player.GetChild(i).name)));
 
+        void PrintAll()
+        {
+            Print(bag, "Inventário");
+            foreach (Container chest in chests) Print(chest.GetInventory(), chest.m_name);
+            Console.WriteLine($"  Tocha: {torch.m_nview.GetZDO().GetFloat(ZDOVars.s_fuel):0.0}/{torch.m_maxFuel} de combustível; fornalha: {smelter.GetFuel()} de carvão, {smelter.GetQueueSize()} minérios na fila");
+        }
+        PrintAll();
+
         for (string line; (line = Console.ReadLine()) != null;)
         {
             line = line.Trim();
@@ -122,9 +130,7 @@ static class Program
             }
             button.onClick.Invoke();
             EngineLoop.Step();
-            Print(bag, "Inventário");
-            foreach (Container chest in chests) Print(chest.GetInventory(), chest.m_name);
-            Console.WriteLine($"  Tocha: {torch.m_nview.GetZDO().GetFloat(ZDOVars.s_fuel):0.0}/{torch.m_maxFuel} de combustível; fornalha: {smelter.GetFuel()} de carvão, {smelter.GetQueueSize()} minérios na fila");
+            PrintAll();
         }
     }
 }
