@@ -151,8 +151,15 @@ namespace QuickStack {
 						// materials that glowed on their own keep glowing.
 						if (!info.hadEmissionKeyword[i]) material.DisableKeyword("_EMISSION"); } } } }
 
+		/// <summary>
+		/// The material instances made at Awake belong to this component, so they are destroyed
+		/// with it.
+		/// </summary>
 		private void OnDestroy() {
-			ResetHighlight(); }
+			ResetHighlight();
+			foreach (var info in renderersInfo)
+				foreach (Material material in info.originalMaterials)
+					Destroy(material); }
 
 		private class RendererMaterialInfo {
 			public Renderer renderer;

@@ -201,13 +201,15 @@ namespace QuickStack {
 					ItemDrop.ItemData resourceItem;
 					__instance.m_craftRecipe.GetAmount(quality, out neededAmount, out resourceItem, multiplier);
 
-					if (resourceItem != null) {
+					// Nothing is recorded when the craft will stop for missing materials, so the
+					// postfix takes nothing from an aborted craft.
+					if (resourceItem != null && player.HaveRequirementItems(__instance.m_craftRecipe, false, quality, multiplier)) {
 						_singleReqName = resourceItem.m_shared.m_name;
 						_singleReqNeed = neededAmount;
 						_singleReqQuality = resourceItem.m_quality;
-						// The count before crafting lets the postfix see how much the game already
-						// took from the player.
-						_preCraftCount = player.GetInventory().CountItems(_singleReqName, _singleReqQuality);
+						// The count before crafting, bag and nearby chests together, lets the postfix
+						// see how much the game already took from either.
+						_preCraftCount = CraftFromContainers.GetTotalItemCount(player, _singleReqName, _singleReqQuality);
 					}
 				}
 			}
@@ -215,12 +217,12 @@ namespace QuickStack {
 			[HarmonyPostfix]
 			public static void Postfix(InventoryGui __instance, Player player) {
 				if (_singleReqName != null) {
-					int currentCount = player.GetInventory().CountItems(_singleReqName, _singleReqQuality);
-					int foundInPlayer = _preCraftCount - currentCount;
+					int currentCount = CraftFromContainers.GetTotalItemCount(player, _singleReqName, _singleReqQuality);
+					int alreadyTaken = _preCraftCount - currentCount;
 
-					// With need 10 and 4 taken from the player, the remaining 6 are drawn from the
-					// player and nearby chests.
-					int stillNeed = _singleReqNeed - foundInPlayer;
+					// With need 10 and 4 already taken (from the player, or from chests through the
+					// consume prefix), the remaining 6 are drawn from the player and nearby chests.
+					int stillNeed = _singleReqNeed - alreadyTaken;
 					if (stillNeed > 0) {
 						CraftFromContainers.ConsumeItemFromPlayerAndContainers(player, _singleReqName, stillNeed, _singleReqQuality);
 					}

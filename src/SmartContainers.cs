@@ -68,9 +68,9 @@ namespace QuickStack
                 return ItemCategory.Wood;
 
             // Plain substring tests on short words such as "ore", "tin" and "iron" also match
-            // longer names that contain them, and this check runs before the seed, food and stone
-            // checks.
-            if (name.Contains("ore") || prefabName.Contains("ore") || localized.Contains("minério") || localized.Contains("minerio") ||
+            // longer names that contain them (except "core", left to the eitr check), and this
+            // check runs before the seed, food and stone checks.
+            if ((name.Contains("ore") && !name.Contains("core")) || (prefabName.Contains("ore") && !prefabName.Contains("core")) || localized.Contains("minério") || localized.Contains("minerio") ||
                 name.Contains("scrap") || prefabName.Contains("scrap") || localized.Contains("sucata") ||
                 name.Contains("copper") || prefabName.Contains("copper") || localized.Contains("cobre") ||
                 name.Contains("tin") || prefabName.Contains("tin") || localized.Contains("estanho") ||

@@ -104,15 +104,19 @@ namespace QuickStack.Tests
         static int GetChestCount(ItemDrop item) => CraftFromContainers.GetTotalItemCount(Player.m_localPlayer, item.m_itemData.m_shared.m_name) - Count(Player.m_localPlayer.GetInventory(), item);
 
         [Fact]
-        public void A_single_ingredient_recipe_takes_the_rest_from_chests_after_the_bag()
+        public void A_single_ingredient_recipe_takes_the_rest_from_chests_after_the_bag_and_nothing_when_short()
         {
             Player player = Reset();
             player.m_currentStation = Workbench(player);
             ItemDrop resin = Item("Resin"), torch = Item("Torch");
             Put(player.GetInventory(), resin, 4, 0, 1);
-            Container chest = Chest(2f, (resin, 10));
+            Container chest = Chest(2f, (resin, 3));
 
             Gui.SetRecipe(new Recipe { m_item = torch, m_requireOnlyOneIngredient = true, m_resources = new[] { Needs(resin, 10) } });
+            Assert.Contains("$msg_missingrequirement", Capture(Gui.OnCraftPressed));
+            Assert.Equal((4, 3), (Count(player.GetInventory(), resin), Count(chest.GetInventory(), resin)));
+
+            Add(chest.GetInventory(), resin, 7);
             Gui.OnCraftPressed();
 
             Assert.Equal((0, 4, 1), (Count(player.GetInventory(), resin), Count(chest.GetInventory(), resin), Count(player.GetInventory(), torch)));
