@@ -138,7 +138,8 @@ namespace QuickStack {
 				// Ownership is claimed before marking the inventory changed and saving, so the
 				// removal is written by this client.
 				if (container.m_nview != null && container.m_nview.IsValid() && !container.m_nview.IsOwner())
-					container.m_nview.ClaimOwnership(); inv.Changed(false, false);
+					container.m_nview.ClaimOwnership();
+				inv.Changed(false, false);
 				container.Save();
 
 				// The highlight shows how many came from this chest, not the total taken.
