@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using HarmonyLib;
 using UnityEngine;
-using static QuickStack.SmartContainers;
 
 namespace QuickStack
 {

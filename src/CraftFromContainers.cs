@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using HarmonyLib;
 using UnityEngine;
-using TMPro;
-using UnityEngine.UI;
-using QuickStack;
 
 namespace QuickStack {
 	public static class CraftFromContainers {

@@ -2,7 +2,6 @@ using System;
 using HarmonyLib;
 using UnityEngine;
 using TMPro;
-using UnityEngine.UI;
 using static QuickStack.QuickStackPlugin;
 
 namespace QuickStack {

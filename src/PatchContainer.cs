@@ -1,13 +1,11 @@
 using HarmonyLib;
-using System.Collections.Generic;
-using UnityEngine;
 
 namespace QuickStack {
     [HarmonyPatch(typeof(Container))]
     static class PatchContainer {
         [HarmonyPatch("Awake")]
         [HarmonyPostfix]
-        internal static void Awake(Container __instance, ZNetView ___m_nview) {
+        internal static void Awake(Container __instance) {
             ContainerDeposit.RegisterContainer(__instance);
         }
 

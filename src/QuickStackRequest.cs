@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace QuickStack {
     class QuickStackRequest {
         public int requestsToComplete;
